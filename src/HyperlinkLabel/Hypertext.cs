@@ -28,6 +28,7 @@ namespace Sollaza.Controls
             catch {
                 // Use what ever we've got.
                 DisplayText = html;
+                DisplayFragments.Add(new HypertextDisplayFragment(false, html, 0, html.Length, new HtmlStatistics(baseFont)));
             }
         }
 
@@ -139,7 +140,7 @@ namespace Sollaza.Controls
 
         private static Color ParseColor(string colorString) {
             if (colorString.StartsWith("#")) {
-                return Color.FromArgb(int.Parse(colorString.Substring(1), NumberStyles.HexNumber));
+                return Color.FromArgb(255, Color.FromArgb(int.Parse(colorString.Substring(1), NumberStyles.HexNumber)));
             } else {
                 return Color.FromName(colorString);
             }
