@@ -57,10 +57,9 @@ namespace Sollaza.Controls.Tests
                 label.HyperlinkClick += (sender, e) => clicked = e;
                 using (Bitmap bitmap = Paint(label))
                 {
-                    Color linkColor = Color.RoyalBlue;
-                    Point link = Enumerable.Range(0, bitmap.Width * bitmap.Height)
-                        .Select(i => new Point(i % bitmap.Width, i / bitmap.Width))
-                        .First(p => bitmap.GetPixel(p.X, p.Y).ToArgb() == linkColor.ToArgb());
+                    Point[] pixels = Enumerable.Range(0, bitmap.Width * bitmap.Height).Select(i => new Point(i % bitmap.Width, i / bitmap.Width)).ToArray();
+                    Assert.Contains(pixels, p => bitmap.GetPixel(p.X, p.Y).ToArgb() == Color.FromArgb(0, 128, 0).ToArgb());
+                    Point link = pixels.First(p => bitmap.GetPixel(p.X, p.Y).ToArgb() == Color.RoyalBlue.ToArgb());
                     label.Click(new Point(0, 0));
                     Assert.Null(clicked);
                     label.Click(link);
