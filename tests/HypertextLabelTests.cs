@@ -14,7 +14,7 @@ namespace Sollaza.Controls.Tests
         // Gives the tests the mouse, as a user's pointer would.
         private class TestLabel : HypertextLabel
         {
-            public void Click(Point location)
+            public void ClickAt(Point location)
             {
                 OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, location.X, location.Y, 0));
                 OnMouseClick(new MouseEventArgs(MouseButtons.Left, 1, location.X, location.Y, 0));
@@ -60,9 +60,9 @@ namespace Sollaza.Controls.Tests
                     Point[] pixels = Enumerable.Range(0, bitmap.Width * bitmap.Height).Select(i => new Point(i % bitmap.Width, i / bitmap.Width)).ToArray();
                     Assert.Contains(pixels, p => bitmap.GetPixel(p.X, p.Y).ToArgb() == Color.FromArgb(0, 128, 0).ToArgb());
                     Point link = pixels.First(p => bitmap.GetPixel(p.X, p.Y).ToArgb() == Color.RoyalBlue.ToArgb());
-                    label.Click(new Point(0, 0));
+                    label.ClickAt(new Point(0, 0));
                     Assert.Null(clicked);
-                    label.Click(link);
+                    label.ClickAt(link);
                 }
                 Assert.NotNull(clicked);
                 Assert.Equal(new[] { "l1", "https://example.com/sollaza", "Sollaza", "site" }, new[] { clicked.id, clicked.href, clicked.title, clicked.alt });
