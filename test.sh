@@ -3,5 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Sollaza.Controls.slnx
-packages="${NUGET_PACKAGES:-$HOME/.nuget/packages}"
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Sollaza.Controls.Tests.dll -noshadow -parallel none
+packages=$(dotnet nuget locals global-packages --list | sed "s/^global-packages: //")
+xvfb-run -a mono "${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Sollaza.Controls.Tests.dll -noshadow -parallel none
