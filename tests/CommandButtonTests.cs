@@ -88,6 +88,20 @@ namespace Sollaza.Controls.Tests
         }
 
         [Fact]
+        public void SettingTheImageRepaintsTheButton()
+        {
+            using (var image = new Bitmap(16, 16))
+            using (var button = new CommandButton())
+            {
+                button.CreateControl();
+                bool invalidated = false;
+                button.Invalidated += (sender, e) => invalidated = true;
+                button.Image = image;
+                Assert.True(invalidated);
+            }
+        }
+
+        [Fact]
         public void GhostsUnlessTheCursorIsOverIt()
         {
             using (var form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0), ClientSize = new Size(200, 100) })

@@ -82,6 +82,17 @@ namespace Sollaza.Controls.Tests
         }
 
         [Fact]
+        public void BottomAlignedTextTallerThanTheLabelShowsItsLastLine()
+        {
+            using (var label = new HypertextLabel { Size = new Size(300, 30), TextAlign = ContentAlignment.BottomLeft, Text = "1\n2\n3\n4\n<a href=\"x\">link</a>" })
+            using (Bitmap bitmap = Paint(label))
+            {
+                Assert.True(label.TotalTextHeight > label.Height);
+                Assert.Contains(Enumerable.Range(0, bitmap.Width * bitmap.Height), i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).ToArgb() == Color.RoyalBlue.ToArgb());
+            }
+        }
+
+        [Fact]
         public void ShowsMalformedMarkupAsPlainText()
         {
             using (var label = new HypertextLabel { Size = new Size(300, 100), Text = "a < b & <i>c" })

@@ -112,6 +112,9 @@ namespace Sollaza.Controls.Tests
             {
                 e.Cancel = true;
                 e.Window.NavigatePage(page);
+                // The dialog calls the new page's callback after this; it must outlive a collection.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             };
 
             TaskDialogResult result = Show(taskDialog, "button=101");

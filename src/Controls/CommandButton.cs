@@ -91,6 +91,7 @@ namespace Sollaza.Controls
                 if (IsInDesigner) {
                     base.Image = value;
                 }
+                Invalidate();
             }
         }
 

@@ -363,8 +363,8 @@ namespace Sollaza.Controls
                     }
 
                     location.X = renderBounds.X;
-                    location.Y += lineRenderData.RenderSize.Height;
                 }
+                location.Y += lineRenderData.RenderSize.Height;
             }
         }
 

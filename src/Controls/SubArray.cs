@@ -31,7 +31,7 @@ namespace Sollaza.Controls
         {
             get
             {
-                if ((index < 0 || index > _length))
+                if ((index < 0 || index >= _length))
                 {
                     throw new IndexOutOfRangeException();
                 }
@@ -40,7 +40,7 @@ namespace Sollaza.Controls
             }
             set
             {
-                if ((index < 0 || index > _length))
+                if ((index < 0 || index >= _length))
                 {
                     throw new IndexOutOfRangeException();
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Security.Permissions;
@@ -293,6 +294,10 @@ namespace Sollaza.Controls
 					Raise(Navigated, new TaskDialogEventArgs(hwnd));
 					break;
 				case TASKDIALOG_NOTIFICATIONS.TDN_DESTROYED:
+					lock (TaskDialogWindow.NavigatedCallbacks)
+					{
+						TaskDialogWindow.NavigatedCallbacks.Remove(hwnd);
+					}
 					Raise(Destroyed, new TaskDialogEventArgs(hwnd));
 					break;
 				case TASKDIALOG_NOTIFICATIONS.TDN_HELP:
@@ -337,6 +342,10 @@ namespace Sollaza.Controls
 	{
 		private IntPtr _handle;
 
+		// The callback of the page that each running dialog was last navigated to, by dialog handle: the dialog
+		// calls it until it is destroyed, so it is kept from the garbage collector until then.
+		internal static readonly Dictionary<IntPtr, TaskDialog.TaskDialogCallbackDelegate> NavigatedCallbacks = new Dictionary<IntPtr, TaskDialog.TaskDialogCallbackDelegate>();
+
 		internal TaskDialogWindow(IntPtr taskDialogHandle)
 		{
 			_handle = taskDialogHandle;
@@ -369,6 +378,10 @@ namespace Sollaza.Controls
 			{
 				TaskDialog.TaskDialogCallbackDelegate callback = new TaskDialog.TaskDialogCallbackDelegate(taskDialog.TaskDialogCallback);
 				config.pfCallback = callback;
+				lock (NavigatedCallbacks)
+				{
+					NavigatedCallbacks[Handle] = callback;
+				}
 
 				SendMessage(Handle, TASKDIALOG_MESSAGES.TDM_NAVIGATE_PAGE, IntPtr.Zero, ref config);
 			}
