@@ -320,9 +320,9 @@ namespace Sollaza.Controls
                         int fragLocalOffset = displayTextOffset - displayFragment.DisplayOffset;
                         int fragLocalLength = Math.Min(lineRenderData.DisplayTextStartingOffset + lineRenderData.DisplayTextLength - displayTextOffset, displayFragment.DisplayLength - fragLocalOffset);
 
-                        int fonvDiff = displayFragment.Font.FontFamily.GetCellDescent(displayFragment.Font.Style);
+                        int fontDiff = displayFragment.Font.FontFamily.GetCellDescent(displayFragment.Font.Style);
                         int emHeight = displayFragment.Font.FontFamily.GetEmHeight(displayFragment.Font.Style);
-                        int cellDescent = (int)((fonvDiff * displayFragment.Font.Size) / emHeight);
+                        int cellDescent = (int)((fontDiff * displayFragment.Font.Size) / emHeight);
                         subLineHeight = Math.Max(subLineHeight, cellDescent);
                         displayTextOffset += fragLocalLength;
                     }
