@@ -464,7 +464,7 @@ namespace Sollaza.Controls
 
 		public void SetProgressBarRange(Int16 minimum, Int16 maximum)
 		{
-			SendMessage(Handle, TASKDIALOG_MESSAGES.TDM_SET_PROGRESS_BAR_RANGE, IntPtr.Zero, (IntPtr)(UInt32)MAKELPARAM((UInt16)minimum, (UInt16)maximum));
+			SendMessage(Handle, TASKDIALOG_MESSAGES.TDM_SET_PROGRESS_BAR_RANGE, IntPtr.Zero, (IntPtr)MAKELPARAM((UInt16)minimum, (UInt16)maximum));
 		}
 
 		/// <summary>
